@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.Json;
 using BepInEx;
 using TruckDecoratorMod;
 using UnityEngine;
@@ -13,6 +15,7 @@ namespace TruckDecorator.Tests
     /// <summary>Each case starts from an empty scene with the game's managers and its own config folder.</summary>
     public abstract class SceneTest : IDisposable
     {
+        protected static readonly Quaternion QuarterTurn = new Quaternion(0, 0.7071068f, 0, 0.7071068f);
         private readonly string root = Path.Combine(Path.GetTempPath(), "truckdecorator-tests", Guid.NewGuid().ToString("N"));
 
         protected SceneTest()
@@ -29,6 +32,58 @@ namespace TruckDecorator.Tests
 
         /// <summary>Loads the plug-in as the mod loader does.</summary>
         protected static TruckDecoratorPlugin LoadPlugin() => new GameObject("BepInEx_Manager").AddComponent<TruckDecoratorPlugin>();
+
+        protected static RoomVolume SpawnTruck(Vector3 position, Quaternion rotation)
+        {
+            var truck = new GameObject("Truck");
+            truck.transform.position = position;
+            truck.transform.rotation = rotation;
+            var volume = truck.AddComponent<BoxCollider>();
+            volume.isTrigger = true;
+            volume.size = new Vector3(4, 3, 8);
+            var room = truck.AddComponent<RoomVolume>();
+            room.Truck = true;
+            return room;
+        }
+
+        /// <summary>A purchased item, listed in the purchase registry.</summary>
+        protected static GameObject SpawnItem(string asset, string instanceName, Vector3 position, Quaternion rotation)
+        {
+            var item = new GameObject(instanceName);
+            item.transform.position = position;
+            item.transform.rotation = rotation;
+            item.AddComponent<Rigidbody>();
+            var attributes = item.AddComponent<ItemAttributes>();
+            attributes.item = new Item { name = asset };
+            attributes.instanceName = instanceName;
+            attributes.physGrabObject = item.AddComponent<PhysGrabObject>();
+            ItemManager.instance.spawnedItems.Add(attributes);
+            return item;
+        }
+
+        /// <summary>Ends the level: its truck and items are gone.</summary>
+        protected static void ClearLevel()
+        {
+            foreach (var room in UnityEngine.Object.FindObjectsOfType<RoomVolume>()) UnityEngine.Object.Destroy(room);
+            foreach (var item in UnityEngine.Object.FindObjectsOfType<ItemAttributes>()) UnityEngine.Object.Destroy(item);
+            ItemManager.instance.spawnedItems.Clear();
+        }
+
+        /// <summary>Clicks where the panel draws SAVE TRUCK LAYOUT on a 1920-wide screen.</summary>
+        protected static void ClickSave()
+        {
+            Engine.Click(1700, 50);
+            Engine.Run(0.1f);
+        }
+
+        protected JsonElement[] SavedItems()
+            => JsonDocument.Parse(File.ReadAllText(SavePath)).RootElement.GetProperty("items").EnumerateArray().ToArray();
+
+        protected static void AssertNear(float[] expected, params float[] actual)
+            => Assert.Equal(expected.Select(value => Math.Round(value, 3)), actual.Select(value => Math.Round(value, 3)));
+
+        protected static float[] Values(JsonElement vector, string keys = "xyz")
+            => keys.Select(key => vector.GetProperty(key.ToString()).GetSingle()).ToArray();
 
         public void Dispose()
         {
