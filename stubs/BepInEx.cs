@@ -10,16 +10,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
 
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) => this.Name = Name;
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
@@ -43,9 +36,9 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName { get; }
+        private readonly string sourceName;
 
-        public ManualLogSource(string sourceName) => SourceName = sourceName;
+        public ManualLogSource(string sourceName) => this.sourceName = sourceName;
 
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
@@ -53,7 +46,7 @@ namespace BepInEx.Logging
 
         private void Log(string level, object data)
         {
-            string line = "[" + level.PadRight(7) + ":" + SourceName + "] " + data;
+            string line = "[" + level.PadRight(7) + ":" + sourceName + "] " + data;
             Console.WriteLine(line);
             File.AppendAllText(Path.Combine(Path.GetDirectoryName(Paths.ConfigPath), "LogOutput.log"), line + Environment.NewLine);
         }

@@ -53,8 +53,6 @@ namespace UnityEngine
             => ReferenceEquals(left, right) || (left is null || left.destroyed) && (right is null || right.destroyed);
 
         public static bool operator !=(Object left, Object right) => !(left == right);
-
-        public static implicit operator bool(Object target) => target != null;
     }
 
     public sealed class GameObject : Object
@@ -325,14 +323,14 @@ namespace UnityEngine
                 ClickPoint = nextClick;
                 nextKey = null;
                 nextClick = null;
-                foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>()) if (behaviour) Call(behaviour, "Update");
+                foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>()) if (behaviour != null) Call(behaviour, "Update");
                 foreach (var coroutine in Coroutines.ToArray())
                 {
                     if (Coroutines.Contains(coroutine) && coroutine.DueTime <= Time.unscaledTime && !coroutine.Step())
                         Coroutines.Remove(coroutine);
                 }
                 drawing = new List<string>();
-                foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>()) if (behaviour) Call(behaviour, "OnGUI");
+                foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>()) if (behaviour != null) Call(behaviour, "OnGUI");
                 Drawn = drawing;
             }
         }

@@ -35,14 +35,21 @@ namespace TruckDecorator.Tests
             Assert.Equal(74, items[2].GetProperty("batteryPercent").GetInt32());
         }
 
-        [Fact]
-        public void F6SavesAndASecondSaveKeepsTheFirstAsBackup()
+        /// <summary>Saves a layout of one crate at truck-local (-1, 0.5, -2) and returns the crate.</summary>
+        private static GameObject SaveOneCrate()
         {
             LoadPlugin();
             SpawnTruck(new Vector3(10, 0, 5), Quaternion.identity);
             var crate = SpawnItem("Crate", "Crate 1", new Vector3(9, 0.5f, 3), Quaternion.identity);
             Engine.Run(3);
             ClickSave();
+            return crate;
+        }
+
+        [Fact]
+        public void F6SavesAndASecondSaveKeepsTheFirstAsBackup()
+        {
+            var crate = SaveOneCrate();
             string first = File.ReadAllText(SavePath);
 
             crate.transform.position = new Vector3(11, 0.5f, 7);
@@ -56,11 +63,7 @@ namespace TruckDecorator.Tests
         [Fact]
         public void SaveIsRefusedForAClientAndWithNothingEligibleLeavingTheFileAsItWas()
         {
-            LoadPlugin();
-            SpawnTruck(new Vector3(10, 0, 5), Quaternion.identity);
-            var crate = SpawnItem("Crate", "Crate 1", new Vector3(9, 0.5f, 3), Quaternion.identity);
-            Engine.Run(3);
-            ClickSave();
+            var crate = SaveOneCrate();
             string first = File.ReadAllText(SavePath);
             crate.transform.position = new Vector3(11, 0.5f, 7);
 
