@@ -8,7 +8,7 @@ namespace TruckDecorator.Tests
     {
         private static readonly Quaternion EighthTurn = new Quaternion(0, 0.3826834f, 0, 0.9238795f);
 
-        /// <summary>Level 1: two items of one asset saved at truck-local (-1, 0.5, -2) and (1, 0.5, -2).</summary>
+        /// <summary>Level 1: two items of one asset saved at truck-local (-1, 0.5, -2) and (1, 0.5, -2); then the level ends.</summary>
         private static void SaveLevelOne()
         {
             SpawnTruck(new Vector3(10, 0, 5), Quaternion.identity);
@@ -16,7 +16,9 @@ namespace TruckDecorator.Tests
             SpawnItem("Crate", "Crate 2", new Vector3(11, 0.5f, 3), Quaternion.identity);
             Engine.Run(3);
             ClickSave();
-            ClearLevel();
+            foreach (var room in Object.FindObjectsOfType<RoomVolume>()) Object.Destroy(room);
+            foreach (var item in Object.FindObjectsOfType<ItemAttributes>()) Object.Destroy(item);
+            ItemManager.instance.spawnedItems.Clear();
         }
 
         /// <summary>Level 2: a new truck elsewhere, turned a quarter round.</summary>

@@ -61,14 +61,6 @@ namespace TruckDecorator.Tests
             return item;
         }
 
-        /// <summary>Ends the level: its truck and items are gone.</summary>
-        protected static void ClearLevel()
-        {
-            foreach (var room in UnityEngine.Object.FindObjectsOfType<RoomVolume>()) UnityEngine.Object.Destroy(room);
-            foreach (var item in UnityEngine.Object.FindObjectsOfType<ItemAttributes>()) UnityEngine.Object.Destroy(item);
-            ItemManager.instance.spawnedItems.Clear();
-        }
-
         /// <summary>Clicks where the panel draws SAVE TRUCK LAYOUT on a 1920-wide screen.</summary>
         protected static void ClickSave()
         {
