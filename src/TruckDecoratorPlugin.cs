@@ -370,8 +370,9 @@ namespace TruckDecoratorMod
         {
             if (!match.Success) return string.Empty;
             // Reverses only the escapes EscapeJson writes. Any other backslash sequence is kept as
-            // it stands.
-            return match.Groups[1].Value.Replace("\\\"", "\"").Replace("\\\\", "\\").Replace("\\n", "\n").Replace("\\r", "\r").Replace("\\t", "\t");
+            // it stands. One pass keeps an escaped backslash apart from the letter after it.
+            return Regex.Replace(match.Groups[1].Value, "\\\\([\\\\\"nrt])", escape => escape.Groups[1].Value == "n" ? "\n"
+                : escape.Groups[1].Value == "r" ? "\r" : escape.Groups[1].Value == "t" ? "\t" : escape.Groups[1].Value);
         }
 
         private static float JsonFloat(string block, string key, float fallback)
@@ -662,7 +663,9 @@ namespace TruckDecoratorMod
         private void OnGUI()
         {
             if (_cachedTruckRoom == null) return;
-            if (Input.GetKeyDown(KeyCode.F6)) CapturePurchasedTruckItems(true);
+            // OnGUI runs once per GUI event while GetKeyDown stays true all frame, so the shortcut
+            // is taken only in the frame's one Repaint event.
+            if (Event.current.type == EventType.Repaint && Input.GetKeyDown(KeyCode.F6)) CapturePurchasedTruckItems(true);
 
             // Keeps the 250-wide panel 20 px from the right edge but never left of x = 10. For
             // example, a 1920-wide screen gives 1650.

@@ -263,6 +263,15 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => Engine.KeyDown == key;
     }
 
+    public enum EventType { KeyDown, MouseUp, Repaint, Layout }
+
+    /// <summary>The GUI event that OnGUI is handling.</summary>
+    public class Event
+    {
+        public static Event current { get; internal set; } = new Event();
+        public EventType type;
+    }
+
     public static class Screen
     {
         /// <summary>A setting.</summary>
@@ -289,7 +298,7 @@ namespace UnityEngine
         public static bool Button(Rect position, string text)
         {
             Engine.Draw("Button", position, text);
-            return Engine.ClickPoint is (float x, float y)
+            return Event.current.type == EventType.MouseUp && Engine.ClickPoint is (float x, float y)
                 && x >= position.x && x <= position.x + position.width && y >= position.y && y <= position.y + position.height;
         }
     }
@@ -329,8 +338,21 @@ namespace UnityEngine
                     if (Coroutines.Contains(coroutine) && coroutine.DueTime <= Time.unscaledTime && !coroutine.Step())
                         Coroutines.Remove(coroutine);
                 }
-                drawing = new List<string>();
-                foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>()) if (behaviour != null) Call(behaviour, "OnGUI");
+                // As in Unity, OnGUI runs once per GUI event: a Layout before each input event and
+                // before the frame's one Repaint, where the controls are drawn.
+                var events = new List<EventType>();
+                if (KeyDown != null) events.Add(EventType.KeyDown);
+                if (ClickPoint != null) events.Add(EventType.MouseUp);
+                events.Add(EventType.Repaint);
+                foreach (var type in events)
+                {
+                    foreach (var pass in new[] { EventType.Layout, type })
+                    {
+                        Event.current = new Event { type = pass };
+                        drawing = new List<string>();
+                        foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>()) if (behaviour != null) Call(behaviour, "OnGUI");
+                    }
+                }
                 Drawn = drawing;
             }
         }
