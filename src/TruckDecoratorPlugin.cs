@@ -24,12 +24,12 @@ namespace TruckDecoratorMod
         private string _savePath;
         private string _lastJson;
         private string _uiStatus = "Arrange purchased items, then save your layout.";
-        private float _nextCapture;
+        private float _nextTruckScan;
         private float _truckReadySince = -1f;
         private bool _restoreQueued;
         private bool _restoreAttemptedThisSession;
         private bool _restoreSucceededThisSession;
-        private bool _savedLayoutExistedAtStartup;
+        private bool _savedLayoutExists;
         private bool _truckWasPresent;
         private int _lastTruckRoomInstanceId;
         private RoomVolume _cachedTruckRoom;
@@ -47,7 +47,7 @@ namespace TruckDecoratorMod
             Directory.CreateDirectory(Path.GetDirectoryName(_savePath));
             // Checked once here. Only a later save sets it to true, and nothing sets it back to
             // false.
-            _savedLayoutExistedAtStartup = File.Exists(_savePath);
+            _savedLayoutExists = File.Exists(_savePath);
             _harmony = new Harmony(PluginGuid);
             _harmony.PatchAll();
             _log.LogInfo(PluginName + " " + PluginVersion + " loaded (cached GUI truck lookup + reduced-frequency scanning + manual save + partial per-item restore retry).");
@@ -119,8 +119,8 @@ namespace TruckDecoratorMod
         {
             // Scene-wide searches run at most every 2.5 s. Unscaled time keeps the timer running
             // while the game's time scale is paused or slowed.
-            if (Time.unscaledTime < _nextCapture) return;
-            _nextCapture = Time.unscaledTime + 2.5f;
+            if (Time.unscaledTime < _nextTruckScan) return;
+            _nextTruckScan = Time.unscaledTime + 2.5f;
             var truck = FindTruckRoom();
             // OnGUI reads this cached value instead of searching the scene every GUI event. The
             // panel hides as soon as a scan finds no truck.
@@ -145,7 +145,7 @@ namespace TruckDecoratorMod
                 _log.LogInfo("Truck room detected (instance " + truckId + "); restore is armed for this truck.");
             }
 
-            if (_savedLayoutExistedAtStartup && !_restoreAttemptedThisSession && !_restoreSucceededThisSession && !_restoreQueued
+            if (_savedLayoutExists && !_restoreAttemptedThisSession && !_restoreSucceededThisSession && !_restoreQueued
                 && Time.unscaledTime >= _nextRestoreRetryTime && StatsManager.instance != null)
                 QueueRestore();
         }
@@ -641,7 +641,7 @@ namespace TruckDecoratorMod
                 }
                 // Arms automatic restore for the next truck that appears, even if no file existed
                 // at startup.
-                _savedLayoutExistedAtStartup = true;
+                _savedLayoutExists = true;
                 _restoreAttemptedThisSession = true; // manual save wins; do not overwrite the new layout with old restore data.
                 _lastJson = newJson;
                 _uiStatus = "Saved " + document.items.Count + " purchased item(s)!";
@@ -669,12 +669,12 @@ namespace TruckDecoratorMod
 
             // Keeps the 250-wide panel 20 px from the right edge but never left of x = 10. For
             // example, a 1920-wide screen gives 1650.
-            float width = Mathf.Max(10f, Screen.width - 250f - 20f);
-            GUI.Box(new Rect(width - 8, 12, 250f + 16, 88), PluginName);
-            if (GUI.Button(new Rect(width, 36, 250f, 42f), "SAVE TRUCK LAYOUT"))
+            float panelX = Mathf.Max(10f, Screen.width - 250f - 20f);
+            GUI.Box(new Rect(panelX - 8, 12, 250f + 16, 88), PluginName);
+            if (GUI.Button(new Rect(panelX, 36, 250f, 42f), "SAVE TRUCK LAYOUT"))
                 CapturePurchasedTruckItems(true);
-            GUI.Label(new Rect(width, 80, 250f, 20), _uiStatus);
-            GUI.Label(new Rect(width, 98, 250f, 18), "Keyboard shortcut: F6");
+            GUI.Label(new Rect(panelX, 80, 250f, 20), _uiStatus);
+            GUI.Label(new Rect(panelX, 98, 250f, 18), "Keyboard shortcut: F6");
         }
 
         [Serializable]
@@ -783,7 +783,7 @@ namespace TruckDecoratorMod
                         var ordered = savedGroup.OrderBy(index => document.items[index].localPosition.x)
                             .ThenBy(index => document.items[index].localPosition.y)
                             .ThenBy(index => document.items[index].localPosition.z).ToList();
-                        var floatingCandidates = candidates.Where(candidate => candidate != null && candidate.Object != null && string.Equals(candidate.AssetName, savedGroup.Key, StringComparison.Ordinal))
+                        var assetCandidates = candidates.Where(candidate => candidate != null && candidate.Object != null && string.Equals(candidate.AssetName, savedGroup.Key, StringComparison.Ordinal))
                             .OrderBy(candidate => candidate.LocalPosition.x)
                             .ThenBy(candidate => candidate.LocalPosition.y)
                             .ThenBy(candidate => candidate.LocalPosition.z)
@@ -797,12 +797,12 @@ namespace TruckDecoratorMod
                             // name skips straight to the positional pick.
                             if (!string.IsNullOrEmpty(savedItem.instanceName))
                             {
-                                candidate = floatingCandidates.FirstOrDefault(item =>
+                                candidate = assetCandidates.FirstOrDefault(item =>
                                     !claimedCandidateIds.Contains(item.Object.GetInstanceID()) &&
                                     string.Equals(item.InstanceName, savedItem.instanceName, StringComparison.Ordinal));
                             }
                             if (candidate == null)
-                                candidate = floatingCandidates.FirstOrDefault(item =>
+                                candidate = assetCandidates.FirstOrDefault(item =>
                                     !claimedCandidateIds.Contains(item.Object.GetInstanceID()));
                             if (candidate == null) continue;
                             int candidateId = candidate.Object.GetInstanceID();
@@ -864,11 +864,11 @@ namespace TruckDecoratorMod
                         // Counts in-truck objects of this asset that are not recorded in the
                         // placement map, next to the number of snapshots of that asset still
                         // waiting.
-                        int claimed = finalCandidates.Count(candidate =>
+                        int unclaimed = finalCandidates.Count(candidate =>
                             string.Equals(candidate.AssetName, group.Key, StringComparison.Ordinal) &&
                             _restoredSnapshotToCandidate.Values.Contains(candidate.Object.GetInstanceID()) == false);
                         int expectedForAsset = group.Count();
-                        remainingReport.Add(group.Key + "=" + claimed + "/" + expectedForAsset);
+                        remainingReport.Add(group.Key + "=" + unclaimed + "/" + expectedForAsset);
                     }
                     _log.LogWarning("Partial restore: restored " + _restoredSnapshotToCandidate.Count + "/" + document.items.Count
                         + " purchased item(s). Still waiting for: "
