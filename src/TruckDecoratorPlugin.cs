@@ -602,8 +602,7 @@ namespace TruckDecoratorMod
                 // file first, flush it to disk, then promote it by rename/replace.
                 string temporarySavePath = _savePath + ".tmp";
                 string backupSavePath = _savePath + ".bak";
-                var encoding = new UTF8Encoding(false);
-                byte[] bytes = encoding.GetBytes(newJson);
+                byte[] bytes = new UTF8Encoding(false).GetBytes(newJson);
                 using (var stream = new FileStream(temporarySavePath, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     stream.Write(bytes, 0, bytes.Length);
@@ -706,8 +705,7 @@ namespace TruckDecoratorMod
         {
             try
             {
-                string mainLayoutJson = File.ReadAllText(_savePath);
-                var document = DeserializeDocument(mainLayoutJson);
+                var document = DeserializeDocument(File.ReadAllText(_savePath));
                 if (document == null || document.items == null)
                 {
                     _log.LogWarning("Restore skipped: saved truck layout could not be read. Original save has been preserved.");
@@ -721,8 +719,7 @@ namespace TruckDecoratorMod
                     string backupPath = _savePath + ".bak";
                     if (File.Exists(backupPath))
                     {
-                        string backupJson = File.ReadAllText(backupPath);
-                        var backupDocument = DeserializeDocument(backupJson);
+                        var backupDocument = DeserializeDocument(File.ReadAllText(backupPath));
                         if (backupDocument != null && backupDocument.items != null && backupDocument.items.Count > 0)
                         {
                             document = backupDocument;
@@ -867,8 +864,7 @@ namespace TruckDecoratorMod
                         int unclaimed = finalCandidates.Count(candidate =>
                             string.Equals(candidate.AssetName, group.Key, StringComparison.Ordinal) &&
                             _restoredSnapshotToCandidate.Values.Contains(candidate.Object.GetInstanceID()) == false);
-                        int expectedForAsset = group.Count();
-                        remainingReport.Add(group.Key + "=" + unclaimed + "/" + expectedForAsset);
+                        remainingReport.Add(group.Key + "=" + unclaimed + "/" + group.Count());
                     }
                     _log.LogWarning("Partial restore: restored " + _restoredSnapshotToCandidate.Count + "/" + document.items.Count
                         + " purchased item(s). Still waiting for: "
